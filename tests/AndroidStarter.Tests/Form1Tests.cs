@@ -34,6 +34,12 @@ namespace AndroidStarter.Tests
       form = new Form1 ();
     }
 
+    static String Options240x400 (String autostart)
+    {
+      return "set cmdline \"g900fb.lowres=1 cpufreq-pxa2xx.pxa27x_maxfreq=520 g900fb.buffers=2"
+        + " g900_pwr_btn.noreset=1\"\n#autostart=" + autostart + "\n";
+    }
+
     T Find<T> (String name) where T : Control
     {
       return (T) form.Controls.Find (name, true)[0];
@@ -102,8 +108,7 @@ namespace AndroidStarter.Tests
     [Fact]
     public void StartSavesTheOptionsThenRunsTheLoaderWithTheChosenResolution ()
     {
-      Open ("set cmdline \"g900fb.lowres=1 cpufreq-pxa2xx.pxa27x_maxfreq=520 g900fb.buffers=2"
-        + " g900_pwr_btn.noreset=1\"\n#autostart=0\n");
+      Open (Options240x400 ("0"));
       form.Show ();
 
       Find<RadioButton> ("ResRad1").PerformClick ();
@@ -120,8 +125,7 @@ namespace AndroidStarter.Tests
     [Fact]
     public void AutostartRunsTheLoaderWhenTheCountdownRunsOut ()
     {
-      Open ("set cmdline \"g900fb.lowres=1 cpufreq-pxa2xx.pxa27x_maxfreq=520 g900fb.buffers=2"
-        + " g900_pwr_btn.noreset=1\"\n#autostart=1\n");
+      Open (Options240x400 ("1"));
       form.Show ();
 
       Assert.Equal (new[] { "/start:0x2000000 /res:400x240" }, LoaderStarts (1));
@@ -130,8 +134,7 @@ namespace AndroidStarter.Tests
     [Fact]
     public void AClickDuringTheCountdownCancelsIt ()
     {
-      Open ("set cmdline \"g900fb.lowres=1 cpufreq-pxa2xx.pxa27x_maxfreq=520 g900fb.buffers=2"
-        + " g900_pwr_btn.noreset=1\"\n#autostart=2\n");
+      Open (Options240x400 ("2"));
       form.Show ();
       Button start = Find<Button> ("buttonStart");
       PumpUntil (() => start.Text == "2 ... Cancel");
