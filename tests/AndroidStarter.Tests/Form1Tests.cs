@@ -1,7 +1,6 @@
 namespace AndroidStarter.Tests
 {
   using System;
-  using System.Diagnostics;
   using System.IO;
   using System.Threading;
   using System.Windows.Forms;
@@ -29,8 +28,8 @@ namespace AndroidStarter.Tests
       String root = AppDomain.CurrentDomain.BaseDirectory;
       while (!Directory.Exists (Path.Combine (root, "stubs")))
         root = Path.GetDirectoryName (root.TrimEnd (Path.DirectorySeparatorChar));
+      // File.Copy keeps the stub's run bit, which Process.Start needs to run it.
       File.Copy (Path.Combine (root, "stubs/util/gf_fix.exe"), UtilDir + "gf_fix.exe", true);
-      Process.Start ("chmod", "+x \"/Storage Card/ANDROID/util/gf_fix.exe\"").WaitForExit ();
       form = new Form1 ();
     }
 
