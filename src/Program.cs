@@ -309,10 +309,9 @@ namespace AndroidStarter
       bool anyerror = false;
       String Key = "g900fb.lowres=";
       // IndexOf returns -1 when the key is absent, so pos becomes Key.Length - 1 and the test
-      // below fails; a key found at offset 0 gives exactly Key.Length and is also treated as
-      // missing, so every key must be preceded by at least one character.
+      // below fails; a key found anywhere, offset 0 included, gives at least Key.Length.
       pos = ConTB.Text.IndexOf (Key) + Key.Length;
-      if (pos > Key.Length)
+      if (pos >= Key.Length)
       {
         // Reads only the single character after the key; '0' selects the 480*800 button, any other
         // character selects 240x400. Saving writes '0' for 480*800 and '1' otherwise, so the two
@@ -333,7 +332,7 @@ namespace AndroidStarter
 
       Key = "cpufreq-pxa2xx.pxa27x_maxfreq=";
       pos = ConTB.Text.IndexOf (Key) + Key.Length;
-      if (pos > Key.Length)
+      if (pos >= Key.Length)
       { 
         // Always takes exactly three characters after the key, which matches every entry in the
         // CPU list (104 to 624). A value that is not in the list is still shown, because setting
@@ -345,7 +344,7 @@ namespace AndroidStarter
 
       Key = "g900fb.buffers=";
       pos = ConTB.Text.IndexOf (Key) + Key.Length;
-      if (pos > Key.Length)
+      if (pos >= Key.Length)
       {
         // The setting holds the buffer count: '2' means double buffering and anything else means
         // single, which matches the '2' or '1' written on save.
@@ -356,7 +355,7 @@ namespace AndroidStarter
 
       Key = "g900_pwr_btn.noreset=";
       pos = ConTB.Text.IndexOf (Key) + Key.Length;
-      if (pos > Key.Length)
+      if (pos >= Key.Length)
       {
         // The file key is a "noreset" flag, but the checkbox means "Power Button = Reset", so the
         // logic is inverted: a '0' in the file ticks the box, and saving writes '0' when the box
@@ -368,7 +367,7 @@ namespace AndroidStarter
 
       Key = "#autostart=";
       pos = ConTB.Text.IndexOf (Key) + Key.Length;
-      if (pos > Key.Length)
+      if (pos >= Key.Length)
       {
         // Only one digit is read, which fits the 0-9 list. This value seeds the countdown, so a
         // nonzero digit makes the launcher start by itself after that many seconds.
@@ -405,6 +404,7 @@ namespace AndroidStarter
           // with the button label. The other branch swaps 240x400 the same way.
           x.StartInfo.Arguments = "/start:0x2000000 /res:800x480";
           x.Start ();
+          x.Dispose ();
         }
         else
         {
@@ -412,6 +412,7 @@ namespace AndroidStarter
           x.StartInfo.FileName = utildir + "\\gf_fix.exe";
           x.StartInfo.Arguments = "/start:0x2000000 /res:400x240";
           x.Start ();
+          x.Dispose ();
         }
       }
       else
@@ -462,7 +463,7 @@ namespace AndroidStarter
       int pos = -1;
       String Key = "g900fb.lowres=";
       pos = ConTB.Text.IndexOf (Key) + Key.Length;
-      if (pos > Key.Length)
+      if (pos >= Key.Length)
       {
         if (ResRad1.Checked)
         {
@@ -476,7 +477,7 @@ namespace AndroidStarter
 
       Key = "cpufreq-pxa2xx.pxa27x_maxfreq=";
       pos = ConTB.Text.IndexOf (Key) + Key.Length;
-      if (pos > Key.Length)
+      if (pos >= Key.Length)
       {
         // The three characters of the selected CPU entry replace the three characters after the
         // key. Every list item is three digits long, so no neighbouring text is overwritten.
@@ -487,21 +488,21 @@ namespace AndroidStarter
 
       Key = "g900fb.buffers=";
       pos = ConTB.Text.IndexOf (Key) + Key.Length;
-      if (pos > Key.Length)
+      if (pos >= Key.Length)
       {
         thatwholefile[pos] = checkDB.Checked ? '2' : '1';
       }
 
       Key = "g900_pwr_btn.noreset=";
       pos = ConTB.Text.IndexOf (Key) + Key.Length;
-      if (pos > Key.Length)
+      if (pos >= Key.Length)
       {
         thatwholefile[pos] = chNoBtnReset.Checked ? '0' : '1';
       }
 
       Key = "#autostart=";
       pos = ConTB.Text.IndexOf (Key) + Key.Length;
-      if (pos > Key.Length)
+      if (pos >= Key.Length)
       {
         // Only the first character of the autostart choice is stored, which is enough for the
         // single digits 0-9.
