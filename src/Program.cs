@@ -398,21 +398,21 @@ namespace AndroidStarter
         this.Savebutton_Click (sender, e);
         if (ResRad1.Checked)
         {
-          System.Diagnostics.Process x = new System.Diagnostics.Process ();
-          x.StartInfo.FileName = utildir + "\\gf_fix.exe";
+          System.Diagnostics.Process loader = new System.Diagnostics.Process ();
+          loader.StartInfo.FileName = utildir + "\\gf_fix.exe";
           // The 480*800 button passes 800x480 here, with the width and height swapped compared
           // with the button label. The other branch swaps 240x400 the same way.
-          x.StartInfo.Arguments = "/start:0x2000000 /res:800x480";
-          x.Start ();
-          x.Dispose ();
+          loader.StartInfo.Arguments = "/start:0x2000000 /res:800x480";
+          loader.Start ();
+          loader.Dispose ();
         }
         else
         {
-          System.Diagnostics.Process x = new System.Diagnostics.Process ();
-          x.StartInfo.FileName = utildir + "\\gf_fix.exe";
-          x.StartInfo.Arguments = "/start:0x2000000 /res:400x240";
-          x.Start ();
-          x.Dispose ();
+          System.Diagnostics.Process loader = new System.Diagnostics.Process ();
+          loader.StartInfo.FileName = utildir + "\\gf_fix.exe";
+          loader.StartInfo.Arguments = "/start:0x2000000 /res:400x240";
+          loader.Start ();
+          loader.Dispose ();
         }
       }
       else
