@@ -35,7 +35,7 @@ namespace AndroidStarter
     private Label label3;
     private System.Windows.Forms.Timer timer1;
     private System.ComponentModel.IContainer components = null;
-    private int timer = 0;
+    private int countdown = 0;
     private Button Savebutton;
     private Label label4;
     String utildir = "\\Storage Card\\ANDROID\\util\\";
@@ -374,7 +374,7 @@ namespace AndroidStarter
         domAutoStart.Text = ConTB.Text.Substring (pos, 1);
         // Int32.Parse throws if the character after the key is not a digit, and the exception ends
         // the load before the file is written back.
-        timer = Int32.Parse (domAutoStart.Text);
+        countdown = Int32.Parse (domAutoStart.Text);
       }
       else
       { anyerror = true; }
@@ -391,7 +391,7 @@ namespace AndroidStarter
       // A zero counter means either no countdown was set or it has just run out, so the click
       // starts the loader. A nonzero counter means a countdown is running, and the click cancels
       // it instead.
-      if (timer == 0)
+      if (countdown == 0)
       {
         // The current choices are saved first, so the resolution and the other options written to
         // startup.txt match what the user sees before the loader starts.
@@ -417,7 +417,7 @@ namespace AndroidStarter
       }
       else
       {
-        timer = 0;
+        countdown = 0;
         buttonStart.Text = "Start";
       }
 
@@ -428,14 +428,14 @@ namespace AndroidStarter
       // The timer keeps ticking every second even when the counter is zero, but this check makes
       // those ticks do nothing. For example, a start value of 3 shows 3, then 2, then 1, and
       // starts on the third tick.
-      if (timer > 0)
+      if (countdown > 0)
       {
-        buttonStart.Text = timer.ToString () + " ... Cancel";
-        timer -= 1;
-        if (timer == 0)
+        buttonStart.Text = countdown.ToString () + " ... Cancel";
+        countdown -= 1;
+        if (countdown == 0)
         {
           buttonStart.Text = "Starting..";
-          // Because timer is now 0, this call goes into the start branch rather than the cancel
+          // Because countdown is now 0, this call goes into the start branch rather than the cancel
           // branch.
           buttonStart_Click (sender, e);
         }
